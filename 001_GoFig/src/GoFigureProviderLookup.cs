@@ -1,0 +1,62 @@
+using System;
+using System.Configuration;
+using System.Xml.Serialization;
+using System.Linq;
+using System.Configuration.Provider;
+using System.Runtime.Caching;
+
+
+#region GoFigure Internal Lookup Provider Objects
+
+namespace GoFig {
+    // GoFigureLookupProviderElementCollection
+    // Configuration collection of lookup provider elements, keyed by provider type.
+    //
+    public class GoFigureLookupProviderElementCollection : ConfigurationElementCollection {
+        protected override ConfigurationElement CreateNewElement() {
+            return new GoFigureLookupProviderElement();
+        }
+
+        /// <summary>
+        /// Entries are keyed by provider type, so two entries are told apart only by that value,
+        /// and the string indexer looks them up by it.
+        /// </summary>
+        protected override object GetElementKey(ConfigurationElement element) {
+            return ((GoFigureLookupProviderElement)element).ProviderType;
+        }
+
+        public GoFigureLookupProviderElement this[int index] {
+            get {
+                return (GoFigureLookupProviderElement)BaseGet(index);
+            }
+            set {
+                // Removing first makes the setter replace the entry at that position instead of
+                // pushing the old entry down one place.
+                if (BaseGet(index) != null) {
+                    BaseRemoveAt(index);
+                }
+                BaseAdd(index, value);
+            }
+        }
+        /// <summary>
+        /// The string is a provider type, matched against the key from GetElementKey.
+        /// </summary>
+        new public GoFigureLookupProviderElement this[string prop] {
+            get {
+                return (GoFigureLookupProviderElement)BaseGet(prop);
+            }
+        }
+    }
+    
+
+    // GoFigureInvalidProviderTypeException
+    // Exception for when no provider type found.
+    //
+    [Serializable]
+    public class GoFigureInvalidProviderTypeException : Exception {
+        public GoFigureInvalidProviderTypeException(string message, Exception innerException) : base(message, innerException) {
+        }
+    }
+}
+
+#endregion
