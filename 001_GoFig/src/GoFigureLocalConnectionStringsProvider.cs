@@ -30,12 +30,12 @@ namespace GoFig
 
         protected override void SaveSetting<TValue>(string settingPath, TValue settingValue, Action<bool> callback)
         {
-            throw new NotSupportedException("Local configuration <appSettings/> does not support run-time updates.");
+            throw new NotSupportedException("Local configuration <connectionStrings/> does not support run-time updates.");
         }
 
         protected override void DeleteSetting(string settingPath, Action<bool> callback)
         {
-            throw new NotSupportedException("Local configuration <appSettings/> does not support run-time updates.");
+            throw new NotSupportedException("Local configuration <connectionStrings/> does not support run-time updates.");
         }
 
         protected override void HasSetting(string settingPath, Action<bool> callback)

@@ -10,7 +10,7 @@ using System.Runtime.Caching;
 
 namespace GoFig {
     // GoFigureLookupProviderElementCollection
-    // Configuration collection of lookup provider elements, keyed by provider type.
+    // Configuration collection of lookup provider elements, keyed by setting prefix.
     //
     public class GoFigureLookupProviderElementCollection : ConfigurationElementCollection {
         protected override ConfigurationElement CreateNewElement() {
@@ -18,11 +18,11 @@ namespace GoFig {
         }
 
         /// <summary>
-        /// Entries are keyed by provider type, so two entries are told apart only by that value,
+        /// Entries are keyed by setting prefix, so two prefixes may name the same provider type,
         /// and the string indexer looks them up by it.
         /// </summary>
         protected override object GetElementKey(ConfigurationElement element) {
-            return ((GoFigureLookupProviderElement)element).ProviderType;
+            return ((GoFigureLookupProviderElement)element).SettingPrefix;
         }
 
         public GoFigureLookupProviderElement this[int index] {
@@ -39,7 +39,7 @@ namespace GoFig {
             }
         }
         /// <summary>
-        /// The string is a provider type, matched against the key from GetElementKey.
+        /// The string is a setting prefix, matched against the key from GetElementKey.
         /// </summary>
         new public GoFigureLookupProviderElement this[string prop] {
             get {
