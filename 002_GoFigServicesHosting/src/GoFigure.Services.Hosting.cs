@@ -16,6 +16,7 @@ namespace GoFig.Services.Hosting
     public interface IGoFigureRestService
     {
         [OperationContract]
+        [WebGet(UriTemplate = "{*settingKey}", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         String Get(String settingKey);
     }
     
@@ -39,7 +40,6 @@ namespace GoFig.Services.Hosting
     [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]
     public class GoFigureRestService : IGoFigureRestService
     {
-        [WebGet(UriTemplate = "{*settingKey}", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         public String Get(String settingKey)
         {
             if (!GoFigure.Has(settingKey, 1000))
