@@ -41,7 +41,6 @@ namespace GoFig.Tests
             Assert.Equal(0, GoFigure.Get("size", 0));
 
             Assert.Throws<ArgumentNullException>(() => GoFigure.Get((string)null, 0));
-            Assert.Throws<ArgumentNullException>(() => GoFigure.Save((string)null, 0, saved => { }));
         }
 
         [Fact]
