@@ -50,7 +50,9 @@ namespace GoFig
             HasSetting(settingPath,
                        exists =>
                        {
-                           if (exists)
+                           // A deleted setting holds null, so a defined property counts as
+                           // existing here even when HasSetting reports false.
+                           if (exists || _applicationSettings.Properties[settingPath] != null)
                            {
                                // Application-scoped values cannot be saved by
                                // LocalFileSettingsProvider, so updating one throws up front.

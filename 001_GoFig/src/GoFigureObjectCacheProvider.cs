@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Runtime.Caching;
 
 namespace GoFig
@@ -58,28 +57,41 @@ namespace GoFig
 				callback(cachedValue);
 			}
 			else
-				_sourceProvider.Get(settingPath, defaultValue, callback);
+				// Only a value the source holds is cached; a default leaves the cache as it is.
+				_sourceProvider.Has(settingPath, exists =>
+				{
+					if (!exists)
+					{
+						callback(defaultValue);
+						return;
+					}
+
+					_sourceProvider.Get(settingPath, defaultValue, value =>
+					{
+						_cache.Add(settingPath, value, _settingKeyToCachePolicyStrategy.Invoke(settingPath));
+						callback(value);
+					});
+				});
 		}
 
 		protected override void SaveSetting<TValue>(string settingPath, TValue settingValue, Action<bool> callback)
 		{
-			// Deleting first clears any old entry, because ObjectCache.Add leaves an existing key
-			// unchanged.
-			Delete(settingPath, deleted =>
-						 {
-							 // A failed delete throws inside the callback, so the cache and source
-							 // are left untouched.
-							 if (!deleted)
-								 throw new Exception(string.Format(CultureInfo.InvariantCulture, "Error while setting the configuration setting \"{0}\". Could not delete the existing setting prior to adding the new or updated value.", settingPath));
+			// Only the cache entry is cleared first, because ObjectCache.Add leaves an existing
+			// key unchanged; the source keeps its old value until its own save replaces it.
+			_cache.Remove(settingPath);
 
-							 CacheItemPolicy policy = _settingKeyToCachePolicyStrategy.Invoke(settingPath);
+			// The cache takes the new value only once the source has saved it.
+			_sourceProvider.Save(settingPath, settingValue, saved =>
+			{
+				if (saved)
+				{
+					CacheItemPolicy policy = _settingKeyToCachePolicyStrategy.Invoke(settingPath);
 
-							 // The cache is updated before the source save, so the cache holds the
-							 // new value even if that save fails.
-							 _cache.Add(settingPath, settingValue, policy);
+					_cache.Add(settingPath, settingValue, policy);
+				}
 
-							 _sourceProvider.Save(settingPath, settingValue, callback);
-						 });
+				callback(saved);
+			});
 		}
 
 		protected override void DeleteSetting(string settingPath, Action<bool> callback)

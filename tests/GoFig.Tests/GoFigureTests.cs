@@ -196,6 +196,31 @@ namespace GoFig.Tests
             Assert.True(GoFigure.Delete("colour"));
             Assert.False(cache.Contains("colour"));
             Assert.False(GoFigure.Has("colour"));
+
+            // A read that misses the cache fills it from the source; a missing key does not.
+            source.Save("shape", "round", saved => { });
+            Assert.Equal("round", GoFigure.Get("shape", "none"));
+            Assert.Equal("round", cache["shape"]);
+            Assert.Equal("none", GoFigure.Get("size", "none"));
+            Assert.False(cache.Contains("size"));
+
+            // A save that the source refuses keeps the source's old value.
+            GoFigure.LocateUsing(new GoFigureObjectCacheProvider(new RefusingProvider(), cache, key => new CacheItemPolicy()));
+            Assert.False(GoFigure.Save("kept", "new"));
+            Assert.Equal("old", GoFigure.Get("kept", "none"));
+        }
+
+        private class RefusingProvider : GoFigureDictionaryProvider
+        {
+            public RefusingProvider()
+                : base(new Dictionary<string, object> { { "kept", "old" } })
+            {
+            }
+
+            protected override void SaveSetting<TValue>(string settingPath, TValue settingValue, Action<bool> callback)
+            {
+                callback(false);
+            }
         }
 
         [Fact]
@@ -207,6 +232,10 @@ namespace GoFig.Tests
             Assert.True(GoFigure.Save("Nickname", "Fig"));
             Assert.Equal("Fig", GoFigure.Get("Nickname", "none"));
             Assert.Equal("Fig", settings.Nickname);
+            Assert.True(GoFigure.Delete("Nickname"));
+            Assert.False(GoFigure.Has("Nickname"));
+            Assert.True(GoFigure.Save("Nickname", "Figgy"));
+            Assert.Equal("Figgy", GoFigure.Get("Nickname", "none"));
             Assert.False(GoFigure.Has("Unknown"));
             Assert.Equal("none", GoFigure.Get("Unknown", "none"));
 
