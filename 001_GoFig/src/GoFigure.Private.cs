@@ -137,8 +137,8 @@ namespace GoFig
             try
             {
                 var constructProviderType = Type.GetType(providerType);
-                // A type that is not a GoFigureProviderBase yields null instead of throwing.
-                var provider = Activator.CreateInstance(constructProviderType) as GoFigureProviderBase;
+                // A type that is not a GoFigureProviderBase fails the cast and is reported too.
+                var provider = (GoFigureProviderBase)Activator.CreateInstance(constructProviderType);
 
                 return provider;
             }

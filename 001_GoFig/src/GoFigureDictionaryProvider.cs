@@ -56,12 +56,9 @@ namespace GoFig
             HasSetting(settingPath,
                        exists =>
                        {
-                           // The check and the write are separate steps, so a concurrent add
-                           // between them makes Add throw.
-                           if (exists)
-                               _settings[settingPath] = settingValue;
-                           else
-                           _settings.Add(settingPath, settingValue);
+                           // The indexer adds or updates in one step, so a concurrent add of
+                           // the same key cannot make the write throw.
+                           _settings[settingPath] = settingValue;
 
                            callback(true);
                        });
