@@ -20,14 +20,7 @@ namespace GoFig
 
         private static GoFigureProviderBase Provider
         {
-            get
-            {
-                GoFigureProviderBase provider = null;
-
-                provider = _providerFactory.Value;
-
-                return provider;
-            }
+            get { return _providerFactory.Value; }
         }
 
         private static GoFigureProviderBase LoadDefaultProvider()

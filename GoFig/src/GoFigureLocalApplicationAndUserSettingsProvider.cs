@@ -74,7 +74,7 @@ namespace GoFig
                                // Only existing settings are written; a missing name is skipped yet
                                // the callback still reports true.
                                _applicationSettings[settingPath] = settingValue;
-                           _applicationSettings.Save();
+                               _applicationSettings.Save();
                            }
 
                            callback(true);

@@ -1,9 +1,5 @@
 using System;
 using System.Configuration;
-using System.Xml.Serialization;
-using System.Linq;
-using System.Configuration.Provider;
-using System.Runtime.Caching;
 
 
 #region GoFigure Internal Lookup Provider Objects
@@ -41,9 +37,9 @@ namespace GoFig {
         /// <summary>
         /// The string is a setting prefix, matched against the key from GetElementKey.
         /// </summary>
-        new public GoFigureLookupProviderElement this[string prop] {
+        new public GoFigureLookupProviderElement this[string settingPrefix] {
             get {
-                return (GoFigureLookupProviderElement)BaseGet(prop);
+                return (GoFigureLookupProviderElement)BaseGet(settingPrefix);
             }
         }
     }
