@@ -10,8 +10,8 @@ using Xunit;
 namespace GoFig.Tests
 {
     /// <summary>
-    /// One test a job of the GoFig library (L1 to L10), through the static GoFigure facade or the
-    /// provider handed to it, with the error paths each job rests on.
+    /// The GoFig library's uses, through the static GoFigure facade or the provider handed to it,
+    /// with the error paths each use rests on.
     /// </summary>
     public class GoFigureTests
     {
@@ -95,7 +95,7 @@ namespace GoFig.Tests
         [Fact]
         public void LookupSectionRoutesEachPrefixToItsOwnProvider()
         {
-            // The lookup section name is fixed, so this job reads its own config file in an
+            // The lookup section name is fixed, so this test reads its own config file in an
             // application domain of its own.
             var setup = new AppDomainSetup
             {

@@ -10,7 +10,7 @@ using Xunit;
 namespace GoFig.Tests
 {
     /// <summary>
-    /// The XML (SOAP) and REST (JSON) setting services (S1, S2), through the hosts that the
+    /// The XML (SOAP) and REST (JSON) setting services, through the hosts that the
     /// hosting program opens on a loopback port of this test's own.
     /// </summary>
     public class ServicesTests : IDisposable
